@@ -201,6 +201,7 @@ namespace Graphical_Interface
       this.Status.Panels.AddRange(new System.Windows.Forms.StatusBarPanel[] {
                                                                                this.ConnectionStatus});
       this.Status.Size = new System.Drawing.Size(232, 22);
+      this.Status.ShowPanels = true;
       this.Status.TabIndex = 0;
       // 
       // ConnectionStatus
