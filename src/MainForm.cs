@@ -267,7 +267,7 @@ namespace Graphical_Interface
       if (StringType.StrCmp (LoginPanel.UserName, LastUser.SignInScreenName, false) == 0)
       {
         MainSocket.User = LastUser;
-        if (LastUser.HasPassword != true)
+        if (LoginPanel.PasswordSet != true)
           MainSocket.User.Password = LoginPanel.Password;
       }
       else

@@ -136,6 +136,13 @@ public class Tests : IDisposable
     Assert.True (Find<CheckBox> (Form, "chkSavePassword").Checked);
     Assert.Equal ("Connected.", Status (ClickLogin (Form)));
     Form.Close ();
+
+    // Going into the password field clears the stored one, and the new one is used
+    Form = Open ();
+    Find<TextBox> (Form, "txtPassword").Focus ();
+    Find<TextBox> (Form, "txtPassword").Text = "wrong";
+    Assert.Equal ("Disconnected.", Status (ClickLogin (Form)));
+    Form.Close ();
   }
 
   [Fact]
