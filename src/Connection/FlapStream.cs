@@ -15,6 +15,11 @@ namespace Connection
     Stream _Stream;
     ushort _Sequence;
 
+    // The start of a channel 1 FLAP
+    public static readonly byte[] Version = { 0, 0, 0, 1 };
+    static readonly byte[] RoastKey = { 0xF3, 0x26, 0x81, 0xC4, 0x39, 0x86, 0xDB, 0x92,
+                                        0x71, 0xA3, 0xB9, 0xE6, 0x53, 0x7A, 0x95, 0x7C };
+
     public void Send (int Channel, byte[] Data)
     {
       MemoryStream Flap = new MemoryStream ();
@@ -58,6 +63,14 @@ namespace Connection
           return Snac;
         }
       }
+    }
+
+    // The password as it is sent: each byte XOR the key byte at the same index modulo 16
+    public static byte[] Roast (byte[] Password)
+    {
+      for (int i = 0; i < Password.Length; i++)
+        Password[i] ^= RoastKey[i % RoastKey.Length];
+      return Password;
     }
 
     public static byte[] Read (Stream From, int Count)

@@ -16,10 +16,6 @@ namespace Connection
   {
     public event ConnectionStatusHandler ConnectionStatusChange;
 
-    static readonly byte[] RoastKey = { 0xF3, 0x26, 0x81, 0xC4, 0x39, 0x86, 0xDB, 0x92,
-                                        0x71, 0xA3, 0xB9, 0xE6, 0x53, 0x7A, 0x95, 0x7C };
-    static readonly byte[] Version = { 0, 0, 0, 1 };
-
     UserPackage _User;
     TcpClient _Client;
     FlapStream _Flaps;
@@ -65,9 +61,9 @@ namespace Connection
         Raise (Session, 1);
         Open (Server, Port);
         MemoryStream Packet = new MemoryStream ();
-        Packet.Write (Version, 0, 4);
+        Packet.Write (FlapStream.Version, 0, 4);
         FlapStream.WriteTlv (Packet, 0x0001, Encoding.ASCII.GetBytes (User.SignInScreenName));
-        FlapStream.WriteTlv (Packet, 0x0002, Roast (User.Password));
+        FlapStream.WriteTlv (Packet, 0x0002, FlapStream.Roast (Encoding.ASCII.GetBytes (User.Password)));
         _Flaps.Send (1, Packet.ToArray ());
         Raise (Session, 2);
         int Channel;
@@ -84,7 +80,7 @@ namespace Connection
         int Colon = Address.LastIndexOf (':');
         Open (Address.Substring (0, Colon), int.Parse (Address.Substring (Colon + 1)));
         Packet = new MemoryStream ();
-        Packet.Write (Version, 0, 4);
+        Packet.Write (FlapStream.Version, 0, 4);
         FlapStream.WriteTlv (Packet, 0x0006, (byte[])Tlvs[0x0006]);
         _Flaps.Send (1, Packet.ToArray ());
         _Flaps.ReceiveSnac (0x0001, 0x0003);
@@ -139,14 +135,6 @@ namespace Connection
       ConnectionStatusHandler Handler = ConnectionStatusChange;
       if (Session == _Session && Handler != null)
         Handler (new ConnectionStatusEventArgs (StatusCode));
-    }
-
-    static byte[] Roast (string Password)
-    {
-      byte[] Data = Encoding.ASCII.GetBytes (Password);
-      for (int i = 0; i < Data.Length; i++)
-        Data[i] ^= RoastKey[i % RoastKey.Length];
-      return Data;
     }
 
     // The server-stored list: its groups by group id; buddy items are read past.

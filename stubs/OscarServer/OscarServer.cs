@@ -14,10 +14,6 @@ namespace Stubs
 {
   public class OscarServer
   {
-    static readonly byte[] RoastKey = { 0xF3, 0x26, 0x81, 0xC4, 0x39, 0x86, 0xDB, 0x92,
-                                        0x71, 0xA3, 0xB9, 0xE6, 0x53, 0x7A, 0x95, 0x7C };
-    static readonly byte[] Version = { 0, 0, 0, 1 };
-
     // Usage: OscarServer.exe PORT ACCOUNTS-FILE
     public static void Main (string[] Arguments)
     {
@@ -74,7 +70,7 @@ namespace Stubs
       try
       {
         FlapStream Flaps = new FlapStream (Client.GetStream ());
-        Flaps.Send (1, Version);
+        Flaps.Send (1, FlapStream.Version);
         int Channel;
         byte[] SignOn = Flaps.Receive (out Channel);
         Hashtable Tlvs = FlapStream.ReadTlvs (new MemoryStream (SignOn, 4, SignOn.Length - 4), SignOn.Length - 4);
@@ -98,9 +94,7 @@ namespace Stubs
     void Login (TcpClient Client, FlapStream Flaps, Hashtable Tlvs)
     {
       byte[] Name = (byte[])Tlvs[0x0001];
-      byte[] Password = (byte[])Tlvs[0x0002];
-      for (int i = 0; i < Password.Length; i++)
-        Password[i] ^= RoastKey[i % RoastKey.Length];
+      byte[] Password = FlapStream.Roast ((byte[])Tlvs[0x0002]);  // roasting twice gives the password back
       string[] Account = (string[])_Accounts[Encoding.ASCII.GetString (Name)];
       MemoryStream Reply = new MemoryStream ();
       FlapStream.WriteTlv (Reply, 0x0001, Name);
