@@ -300,6 +300,7 @@ namespace Graphical_Interface
       {
         case 0:
           Status.Panels[0].Text = "Disconnected.";
+          LoginPanel.Locked = false;
           break;
         case 1:
           Status.Panels[0].Text = "Connecting...";

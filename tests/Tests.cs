@@ -114,6 +114,11 @@ public class Tests : IDisposable
     MainForm Form = SignIn ("alice", "wrong", false);
     Assert.Equal ("Disconnected.", Status (Form));
     Assert.Empty (Find<TreeView> (Form, "BuddyList1").Nodes);
+    // The panel unlocks for another try
+    Find<TextBox> (Form, "txtPassword").Text = "wonderland";
+    Find<Button> (Form, "btnLogin").PerformClick ();
+    WaitFor (() => Status (Form) == "Connected.");
+    Assert.Equal ("Connected.", Status (Form));
     Form.Close ();
     Server.Stop ();
     Form = SignIn ("alice", "wonderland", false);
