@@ -5,7 +5,6 @@ using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.IO;
-using Microsoft.VisualBasic.CompilerServices;
 using Connection;
 
 namespace Graphical_Interface
@@ -264,7 +263,7 @@ namespace Graphical_Interface
       // Lock Controls
       LoginPanel.Locked = true;
 
-      if (StringType.StrCmp (LoginPanel.UserName, LastUser.SignInScreenName, false) == 0)
+      if (LoginPanel.UserName == LastUser.SignInScreenName)
       {
         MainSocket.User = LastUser;
         if (LoginPanel.PasswordSet != true)
