@@ -282,9 +282,7 @@ namespace Graphical_Interface
 
     void ConnectionStatusChange (ConnectionStatusEventArgs e)
     {
-      System.Object[] ParameterList = new System.Object[]{e};
-      
-      this.Invoke (new ConnectionStatusHandler (UpdateStatus), ParameterList);
+      this.Invoke (new ConnectionStatusHandler (UpdateStatus), e);
     }
 
     void FormClosing (object sender, System.ComponentModel.CancelEventArgs e)
