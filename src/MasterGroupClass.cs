@@ -13,7 +13,7 @@ namespace Graphical_Interface
 
 		public void AddGroup (ref GroupRecord GroupToAdd)
 		{
-			ItemList.Add (GroupToAdd.GroupID, (GroupRecord)GroupToAdd);
+			ItemList.Add (GroupToAdd.GroupID, GroupToAdd);
 		}
 	}
 }
