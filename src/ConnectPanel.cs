@@ -45,13 +45,7 @@ namespace Graphical_Interface
       [MethodImpl(MethodImplOptions.Synchronized)]
       set
       {
-        if (_PictureBox1 != null)
-        {
-        }
         _PictureBox1 = value;
-        if (_PictureBox1 != null)
-        {
-        }
       }
 		}
 		private System.Windows.Forms.Label lblSN
@@ -64,13 +58,7 @@ namespace Graphical_Interface
       [MethodImpl(MethodImplOptions.Synchronized)]
       set
       {
-        if (_lblSN != null)
-        {
-        }
         _lblSN = value;
-        if (_lblSN != null)
-        {
-        }
       }
 		}
 		private System.Windows.Forms.Label lblPassword
@@ -83,13 +71,7 @@ namespace Graphical_Interface
       [MethodImpl(MethodImplOptions.Synchronized)]
       set
       {
-        if (_lblPassword != null)
-        {
-        }
         _lblPassword = value;
-        if (_lblPassword != null)
-        {
-        }
       }
 		}
 		private System.Windows.Forms.TextBox txtPassword
@@ -125,13 +107,7 @@ namespace Graphical_Interface
       [MethodImpl(MethodImplOptions.Synchronized)]
       set
       {
-        if (_chkSavePassword != null)
-        {
-        }
         _chkSavePassword = value;
-        if (_chkSavePassword != null)
-        {
-        }
       }
 		}
 		private System.Windows.Forms.CheckBox chkAutoLogin
@@ -144,13 +120,7 @@ namespace Graphical_Interface
       [MethodImpl(MethodImplOptions.Synchronized)]
       set
       {
-        if (_chkAutoLogin != null)
-        {
-        }
         _chkAutoLogin = value;
-        if (_chkAutoLogin != null)
-        {
-        }
       }
 		}
 		private System.Windows.Forms.Button btnLogin

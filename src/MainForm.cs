@@ -58,13 +58,7 @@ namespace Graphical_Interface
       [MethodImpl(MethodImplOptions.Synchronized)]
       set
       {
-        if (_MainMenu1 != null)
-        {
-        }
         _MainMenu1 = value;
-        if (_MainMenu1 != null)
-        {
-        }
       }
     }
     internal virtual ConnectPanel LoginPanel
@@ -98,13 +92,7 @@ namespace Graphical_Interface
       [MethodImpl(MethodImplOptions.Synchronized)]
       set
       {
-        if (_Status != null)
-        {
-        }
         _Status = value;
-        if (_Status != null)
-        {
-        }
       }
     }
     internal virtual System.Windows.Forms.StatusBarPanel ConnectionStatus
@@ -117,13 +105,7 @@ namespace Graphical_Interface
       [MethodImpl(MethodImplOptions.Synchronized)]
       set
       {
-        if (_ConnectionStatus != null)
-        {
-        }
         _ConnectionStatus = value;
-        if (_ConnectionStatus != null)
-        {
-        }
       }
     }
     internal virtual BuddyList BuddyList1
@@ -136,13 +118,7 @@ namespace Graphical_Interface
       [MethodImpl(MethodImplOptions.Synchronized)]
       set
       {
-        if (_BuddyList1 != null)
-        {
-        }
         _BuddyList1 = value;
-        if (_BuddyList1 != null)
-        {
-        }
       }
     }
 
